@@ -286,6 +286,12 @@ public class AnvizNew
         return Device(Sno).LockOpenedFor;
     }
 
+    // How many of the blocks that the SDK handed out have not been given back with CKT_FreeMemory.
+    public static int MemoryNotFreed()
+    {
+        return Mapped.Count;
+    }
+
     private static Terminal Device(int Sno)
     {
         return Terminals.GetOrAdd(Sno, sno => new Terminal());

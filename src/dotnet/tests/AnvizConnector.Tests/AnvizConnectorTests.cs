@@ -167,6 +167,17 @@ namespace AnvizConnector.Tests
         }
 
         [Fact]
+        public void SetUserInfo_ForADisabledUserOrOneWithoutAccess_FailsAndWritesNothing()
+        {
+            AnvizConnector connector = this.Connected();
+
+            Assert.False(connector.SetUserInfo(1, "Ann", "", 0, false, "", "", ""));
+            Assert.False(connector.SetUserInfo(1, "Ann", "", 0, true, "", false, "", "", ""));
+            Assert.Equal(0, connector.GetUserInfo(1).Rows.Count);
+            Assert.Equal(new[] { "Error setting user info", "Error setting user info" }, this._errors);
+        }
+
+        [Fact]
         public void SetEnrollData_WritesTheTemplateOfFingerZeroOrOne()
         {
             AnvizConnector connector = this.Connected();
@@ -242,8 +253,10 @@ namespace AnvizConnector.Tests
             AnvizConnector connector = this.Connected();
             for (int i = 1; i <= 250; i++)
                 AnvizNew.TerminalClocking(this._machineNumber, i, i % 2);
+            int notFreed = AnvizNew.MemoryNotFreed();
 
             DataTable log = this.Log(connector);
+            Assert.Equal(notFreed, AnvizNew.MemoryNotFreed());
             Assert.Equal(250, log.Rows.Count);
             Assert.Equal(250, log.Rows[249]["dwEnrollNumber"]);
             Assert.Equal(1, log.Rows[0]["dwInOUTMode"]);
@@ -311,10 +324,11 @@ namespace AnvizConnector.Tests
 
             Assert.False(connector.SetFace(1, 1, 0, "", 0));
             Assert.Equal(0, connector.GetNewRecords().Rows.Count);
-            Assert.True(connector.SetUserTZ(1, new System.Collections.ArrayList()));
+            Assert.False(connector.SetUserTZ(1, new System.Collections.ArrayList()));
+            Assert.False(connector.EnableUser(1, false));
             Assert.Equal(string.Empty, connector.ReadTag());
             Assert.False(connector.Beep(100));
-            Assert.Equal(new[] { "Error not allowed", "Error not allowed", "Error not allowed", "Error not allowed", "Error beep" }, this._errors);
+            Assert.Equal(new[] { "Error not allowed", "Error not allowed", "Error not allowed", "Error not allowed", "Error not allowed", "Error beep" }, this._errors);
         }
     }
 }

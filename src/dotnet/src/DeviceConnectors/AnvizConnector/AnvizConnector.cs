@@ -160,7 +160,7 @@ namespace AnvizConnector
                     userinfo.Other = 1;
                 }
 
-                if (AnvizNew.CKT_ModifyPersonInfo(this._machineNumber, ref userinfo) == 1)
+                if (enabled && hasAccess && AnvizNew.CKT_ModifyPersonInfo(this._machineNumber, ref userinfo) == 1)
                 {
                     running = false;
                     return true;
@@ -747,6 +747,7 @@ namespace AnvizConnector
                         {
 
                             var nSizeOfClocikngRecord = (int)System.Runtime.InteropServices.Marshal.SizeOf(buff);
+                            var pPointer = buffPointer;
                             for (int i = 0; i < messageSeqCount; ++i)
                             {
                                 AnvizConnector.RtlMoveMemory(ref buff, buffPointer, nSizeOfClocikngRecord);
@@ -767,9 +768,12 @@ namespace AnvizConnector
                                 row["eventType"] = "-1";
                                 movimentsTable.Rows.Add(row);
                             }
+
+                            if (pPointer != 0)
+                                AnvizNew.CKT_FreeMemory(pPointer);
                         }
 
-                        if (messageRetCount == 1)
+                        if (messageRetCount != 2)
                         {
                             break;
                         }
@@ -1224,7 +1228,7 @@ namespace AnvizConnector
                 this._lastErrorString = base.GetStringFromLastError();
                 base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
-                return true;
+                return false;
             }
         }
 
@@ -1240,7 +1244,7 @@ namespace AnvizConnector
                 this._lastErrorString = base.GetStringFromLastError();
                 base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
-                return true;
+                return false;
             }
         }
 
@@ -1256,7 +1260,7 @@ namespace AnvizConnector
                 this._lastErrorString = base.GetStringFromLastError();
                 base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
-                return true;
+                return false;
             }
         }
 
@@ -1272,7 +1276,7 @@ namespace AnvizConnector
                 this._lastErrorString = base.GetStringFromLastError();
                 base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
-                return true;
+                return false;
             }
         }
 
@@ -1288,7 +1292,7 @@ namespace AnvizConnector
                 this._lastErrorString = base.GetStringFromLastError();
                 base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
-                return true;
+                return false;
             }
         }
 
@@ -1304,7 +1308,7 @@ namespace AnvizConnector
                 this._lastErrorString = base.GetStringFromLastError();
                 base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
-                return true;
+                return false;
             }
         }
 
@@ -1320,7 +1324,7 @@ namespace AnvizConnector
                 this._lastErrorString = base.GetStringFromLastError();
                 base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
-                return true;
+                return false;
             }
         }
 
@@ -1336,7 +1340,7 @@ namespace AnvizConnector
                 this._lastErrorString = base.GetStringFromLastError();
                 base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
-                return true;
+                return false;
             }
         }
 
@@ -1352,7 +1356,7 @@ namespace AnvizConnector
                 this._lastErrorString = base.GetStringFromLastError();
                 base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
-                return true;
+                return false;
             }
         }
 
@@ -1368,7 +1372,7 @@ namespace AnvizConnector
                 this._lastErrorString = base.GetStringFromLastError();
                 base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
-                return true;
+                return false;
             }
         }
 
@@ -1400,7 +1404,7 @@ namespace AnvizConnector
                 this._lastErrorString = base.GetStringFromLastError();
                 base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
-                return true;
+                return false;
             }
         }
 
@@ -1416,7 +1420,7 @@ namespace AnvizConnector
                 this._lastErrorString = base.GetStringFromLastError();
                 base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
-                return true;
+                return false;
             }
         }
 
@@ -1550,7 +1554,7 @@ namespace AnvizConnector
                 this._lastErrorString = base.GetStringFromLastError();
                 base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
-                return true;
+                return false;
             }
         }
 
@@ -1566,7 +1570,7 @@ namespace AnvizConnector
                 this._lastErrorString = base.GetStringFromLastError();
                 base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
-                return true;
+                return false;
             }
         }
 
@@ -1582,7 +1586,7 @@ namespace AnvizConnector
                 this._lastErrorString = base.GetStringFromLastError();
                 base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
-                return true;
+                return false;
             }
         }
 
