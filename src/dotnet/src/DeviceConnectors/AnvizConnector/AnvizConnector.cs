@@ -47,7 +47,7 @@ namespace AnvizConnector
 
         private void initTimer()
         {
-            this._getMovimentsTimer = new System.Timers.Timer((double)this._timerBufferInterval);
+            this._getMovimentsTimer = new System.Timers.Timer(this._timerBufferInterval);
             this._getMovimentsTimer.Elapsed += new System.Timers.ElapsedEventHandler(this._getMovimentsTimer_Elapsed);
         }
 
@@ -79,7 +79,7 @@ namespace AnvizConnector
                         int retCount = AnvizNew.CKT_ReadRealtimeClocking(ref tmpObj);//This method Read new clocking record online push, the method can only Get once and it will Get all new clocking record from last GET.
                         if (retCount > 0)
                         {
-                            var nSizeOfClocikngRecord = (int)System.Runtime.InteropServices.Marshal.SizeOf(pClockRecord);
+                            var nSizeOfClocikngRecord = System.Runtime.InteropServices.Marshal.SizeOf(pClockRecord);
                             var pPointer = tmpObj;
                             for (int i = 0; i < retCount; ++i)
                             {
@@ -168,11 +168,11 @@ namespace AnvizConnector
                 else
                     throw new Exception();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 this._lastError = LastError.ERROR_SETTING_USER_INFO;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
 
                 running = false;
@@ -207,7 +207,7 @@ namespace AnvizConnector
 
                         if (messageRetCount != 0)
                         {
-                            var nSizeOfClocikngRecord = (int)System.Runtime.InteropServices.Marshal.SizeOf(SPerInfo);
+                            var nSizeOfClocikngRecord = System.Runtime.InteropServices.Marshal.SizeOf(SPerInfo);
                             var pPointer = nPersonInfo;
                             for (int i = 0; i < messageSeqCount; ++i)
                             {
@@ -299,7 +299,7 @@ namespace AnvizConnector
                 this.LogMessage("Error import users from Anviz: " + ex.Message, ex);
                 this._lastError = LastError.ERROR_GETTING_USERS;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                       this._lastErrorString));
 
                 running = false;
@@ -329,7 +329,7 @@ namespace AnvizConnector
                 {
                     this.LogMessage("Connected true");
                     this._connected = true;
-                    base.ConnectedDevice((object)this, this._idDevice);
+                    base.ConnectedDevice(this, this._idDevice);
                     this.initTimer();
                     this._getMovimentsTimer.Start();
                 }
@@ -345,7 +345,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_ON_CONNECT;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -380,11 +380,11 @@ namespace AnvizConnector
                 }
                 return this._connected;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 this._lastError = LastError.ERROR_ON_CONNECT;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -397,14 +397,14 @@ namespace AnvizConnector
                 AnvizNew.CKT_Disconnect();
                 UnresgisterTimer();
                 this._connected = false;
-                base.DisconnectedDevice((object)this, this._idDevice);
+                base.DisconnectedDevice(this, this._idDevice);
                 return true;
             }
             catch (Exception)
             {
                 this._lastError = LastError.ERROR_ON_DISCONNECT;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -425,7 +425,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_RESTART_DEVICE;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -446,7 +446,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_FILL_MEMORY_ATTENDANCE;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -467,7 +467,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -508,7 +508,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_SETTING_DEVTIME;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -524,7 +524,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_PUTTING_TEMPLATE;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -553,7 +553,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_PUTTING_TEMPLATE;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -569,7 +569,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -608,7 +608,7 @@ namespace AnvizConnector
                             messageRetCount = AnvizNew.CKT_ListPersonProgress(pLongRun, ref totalRecordCount, ref messageSeqCount, ref nPersonInfo);
                             if (messageRetCount != 0)
                             {
-                                var nSizeOfClocikngRecord = (int)System.Runtime.InteropServices.Marshal.SizeOf(SPerInfo);
+                                var nSizeOfClocikngRecord = System.Runtime.InteropServices.Marshal.SizeOf(SPerInfo);
                                 var pPointer = nPersonInfo;
                                 for (int j = 0; j < messageSeqCount; ++j)
                                 {
@@ -683,11 +683,11 @@ namespace AnvizConnector
 
                 return userTable;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 this._lastError = LastError.ERROR_GETTING_SINGLE_USER;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                         this._lastErrorString));
 
                 running = false;
@@ -720,7 +720,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_GETTING_DEVICE_INFO;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                         this._lastErrorString));
                 return -1;
             }
@@ -746,7 +746,7 @@ namespace AnvizConnector
                         if (messageRetCount != 0)
                         {
 
-                            var nSizeOfClocikngRecord = (int)System.Runtime.InteropServices.Marshal.SizeOf(buff);
+                            var nSizeOfClocikngRecord = System.Runtime.InteropServices.Marshal.SizeOf(buff);
                             var pPointer = buffPointer;
                             for (int i = 0; i < messageSeqCount; ++i)
                             {
@@ -788,7 +788,7 @@ namespace AnvizConnector
                 this.LogMessage("Error import moviments from Anviz: " + ex.Message, ex);
                 this._lastError = LastError.ERROR_GETTING_MOVIMENTS;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                         this._lastErrorString));
 
                 running = false;
@@ -825,7 +825,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_OPEN_LOCK;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -842,7 +842,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
 
                 return AccessUtils.AccessUtils.GenerateGeneralLogTable();
@@ -860,7 +860,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_ON_CONNECT;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip,
                     DateTime.Now, this._lastErrorString));
 
                 return string.Empty;
@@ -877,7 +877,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_ON_CONNECT;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip,
                     DateTime.Now, this._lastErrorString));
 
                 return new DataTable();
@@ -895,7 +895,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip,
                     DateTime.Now, this._lastErrorString));
                 return false;
             }
@@ -914,7 +914,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip,
                     DateTime.Now, this._lastErrorString));
                 return false;
             }
@@ -936,7 +936,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_DELETING_ENROLL_DATA;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
             }
 
@@ -953,7 +953,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_UNDEFINED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
 
                 return null;
@@ -971,7 +971,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -999,7 +999,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
             }
         }
@@ -1014,7 +1014,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1030,7 +1030,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1046,7 +1046,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1063,7 +1063,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1079,7 +1079,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1095,7 +1095,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1111,7 +1111,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_FIRMWARE_VERSION;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return string.Empty;
             }
@@ -1127,7 +1127,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_GETTING_PRODUCT_CODE;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return string.Empty;
             }
@@ -1143,7 +1143,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_BEEP;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1159,7 +1159,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_REPRODUCE_SOUND;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1175,7 +1175,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_CLEAR_LCD;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1191,7 +1191,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_WRITE_LCD;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1208,7 +1208,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_GETTING_DEVICE_STATUS;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return deviceStatus;
             }
@@ -1226,7 +1226,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_SETTING_TIME_ATRIBUTES;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1242,7 +1242,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1258,7 +1258,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1274,7 +1274,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1290,7 +1290,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1306,7 +1306,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1322,7 +1322,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1338,7 +1338,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1354,7 +1354,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1370,7 +1370,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1386,7 +1386,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1402,7 +1402,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1418,7 +1418,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1434,7 +1434,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_ON_CONNECT;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1455,7 +1455,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return "";
             }
@@ -1471,7 +1471,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1487,7 +1487,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return null;
             }
@@ -1503,7 +1503,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return "";
             }
@@ -1519,7 +1519,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return "";
             }
@@ -1535,7 +1535,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return "";
             }
@@ -1552,7 +1552,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1568,7 +1568,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1584,7 +1584,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1600,7 +1600,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
@@ -1617,7 +1617,7 @@ namespace AnvizConnector
             {
                 this._lastError = LastError.ERROR_NOT_ALLOWED;
                 this._lastErrorString = base.GetStringFromLastError();
-                base.ErrorConnectingDevice((object)this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
+                base.ErrorConnectingDevice(this, new DeviceConnErrorEventArgs(this._idDevice, this._name, this._ip, DateTime.Now,
                     this._lastErrorString));
                 return false;
             }
