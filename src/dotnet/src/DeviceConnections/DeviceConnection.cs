@@ -98,7 +98,7 @@ namespace DeviceConnections
         public abstract DataTable ReadFingerPrintZKUSBv10();
         public abstract bool SwitchRelay(string idDevice, int doorNumber, bool activate);
         public abstract bool InitSDK();
-        public abstract bool DeleteEnrollData(int dwEnrollnumber, int dwBackupNumber);
+        public abstract bool DeleteEnrollData(int dwEnrollNumber, int dwBackupNumber);
         public abstract DataTable GetEnrollDataStr(int dwEnrollNumber, int dwEMachineNumber, int dwBackupNumber);
         public abstract bool ClearAdministrators();
         public abstract bool RefreshData();

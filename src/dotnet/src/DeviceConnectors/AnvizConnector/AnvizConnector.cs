@@ -51,7 +51,7 @@ namespace AnvizConnector
             this._getMovimentsTimer.Elapsed += new System.Timers.ElapsedEventHandler(this._getMovimentsTimer_Elapsed);
         }
 
-        private void UnresgisterTimer()
+        private void UnregisterTimer()
         {
             this._getMovimentsTimer.Elapsed -= new System.Timers.ElapsedEventHandler(this._getMovimentsTimer_Elapsed);
             this._getMovimentsTimer.Dispose();
@@ -79,12 +79,12 @@ namespace AnvizConnector
                         int retCount = AnvizNew.CKT_ReadRealtimeClocking(ref tmpObj);//This method Read new clocking record online push, the method can only Get once and it will Get all new clocking record from last GET.
                         if (retCount > 0)
                         {
-                            var nSizeOfClocikngRecord = System.Runtime.InteropServices.Marshal.SizeOf(pClockRecord);
+                            var nSizeOfClockingRecord = System.Runtime.InteropServices.Marshal.SizeOf(pClockRecord);
                             var pPointer = tmpObj;
                             for (int i = 0; i < retCount; ++i)
                             {
-                                RtlMoveMemory(ref pClockRecord, tmpObj, nSizeOfClocikngRecord);
-                                tmpObj += nSizeOfClocikngRecord;
+                                RtlMoveMemory(ref pClockRecord, tmpObj, nSizeOfClockingRecord);
+                                tmpObj += nSizeOfClockingRecord;
 
                                 if (pClockRecord.PersonID < 0)
                                     continue;
@@ -207,12 +207,12 @@ namespace AnvizConnector
 
                         if (messageRetCount != 0)
                         {
-                            var nSizeOfClocikngRecord = System.Runtime.InteropServices.Marshal.SizeOf(SPerInfo);
+                            var nSizeOfPersonInfo = System.Runtime.InteropServices.Marshal.SizeOf(SPerInfo);
                             var pPointer = nPersonInfo;
                             for (int i = 0; i < messageSeqCount; ++i)
                             {
-                                AnvizConnector.RtlMoveMemory(ref SPerInfo, nPersonInfo, nSizeOfClocikngRecord);
-                                nPersonInfo += nSizeOfClocikngRecord;
+                                AnvizConnector.RtlMoveMemory(ref SPerInfo, nPersonInfo, nSizeOfPersonInfo);
+                                nPersonInfo += nSizeOfPersonInfo;
 
                                 if (SPerInfo.PersonID < 0)
                                     continue;
@@ -261,13 +261,13 @@ namespace AnvizConnector
                             {
                                 var row = fingerprintsTable.NewRow();
 
-                                int pTemPlateBuffer = 0, buffLen = 0;
+                                int pTemplateBuffer = 0, buffLen = 0;
                                 string template = string.Empty;
-                                if (AnvizNew.CKT_GetFPTemplate(this._machineNumber, Convert.ToInt32(userTable.Rows[j]["dwEnrollNumber"]), i, ref pTemPlateBuffer, ref buffLen) == 1)
+                                if (AnvizNew.CKT_GetFPTemplate(this._machineNumber, Convert.ToInt32(userTable.Rows[j]["dwEnrollNumber"]), i, ref pTemplateBuffer, ref buffLen) == 1)
                                 {
                                     Byte[] templateBytes = new byte[buffLen];
-                                    RtlMoveMemory(ref templateBytes[0], pTemPlateBuffer, buffLen);
-                                    AnvizNew.CKT_FreeMemory(pTemPlateBuffer);
+                                    RtlMoveMemory(ref templateBytes[0], pTemplateBuffer, buffLen);
+                                    AnvizNew.CKT_FreeMemory(pTemplateBuffer);
                                     template = HexEncoding.ToString(templateBytes);
 
                                     row["fingerId"] = i;
@@ -395,7 +395,7 @@ namespace AnvizConnector
             try
             {
                 AnvizNew.CKT_Disconnect();
-                UnresgisterTimer();
+                UnregisterTimer();
                 this._connected = false;
                 base.DisconnectedDevice(this, this._idDevice);
                 return true;
@@ -608,12 +608,12 @@ namespace AnvizConnector
                             messageRetCount = AnvizNew.CKT_ListPersonProgress(pLongRun, ref totalRecordCount, ref messageSeqCount, ref nPersonInfo);
                             if (messageRetCount != 0)
                             {
-                                var nSizeOfClocikngRecord = System.Runtime.InteropServices.Marshal.SizeOf(SPerInfo);
+                                var nSizeOfPersonInfo = System.Runtime.InteropServices.Marshal.SizeOf(SPerInfo);
                                 var pPointer = nPersonInfo;
                                 for (int j = 0; j < messageSeqCount; ++j)
                                 {
-                                AnvizConnector.RtlMoveMemory(ref SPerInfo, nPersonInfo, nSizeOfClocikngRecord);
-                                nPersonInfo += nSizeOfClocikngRecord;
+                                AnvizConnector.RtlMoveMemory(ref SPerInfo, nPersonInfo, nSizeOfPersonInfo);
+                                nPersonInfo += nSizeOfPersonInfo;
 
                                 if (SPerInfo.PersonID < 0)
                                     continue;
@@ -640,12 +640,12 @@ namespace AnvizConnector
                                         {
                                             var rowFp = fingerprintsTable.NewRow();
 
-                                            int pTemPlateBuffer = 0, buffLen = 0;
+                                            int pTemplateBuffer = 0, buffLen = 0;
                                             string template = string.Empty;
-                                            if (AnvizNew.CKT_GetFPTemplate(this._machineNumber, SPerInfo.PersonID, i, ref pTemPlateBuffer, ref buffLen) == 1)
+                                            if (AnvizNew.CKT_GetFPTemplate(this._machineNumber, SPerInfo.PersonID, i, ref pTemplateBuffer, ref buffLen) == 1)
                                             {
                                                 Byte[] templateBytes = new byte[buffLen];
-                                                RtlMoveMemory(ref templateBytes[0], pTemPlateBuffer, buffLen);
+                                                RtlMoveMemory(ref templateBytes[0], pTemplateBuffer, buffLen);
 
                                                 template = HexEncoding.ToString(templateBytes);
 
@@ -654,7 +654,7 @@ namespace AnvizConnector
                                                 rowFp["tmpLength"] = buffLen;
                                                 rowFp["tmpDataBytes"] = templateBytes;
                                                 fingerprintsTable.Rows.Add(rowFp);
-                                                AnvizNew.CKT_FreeMemory(pTemPlateBuffer);
+                                                AnvizNew.CKT_FreeMemory(pTemplateBuffer);
                                             }
                                         }
                                     }
@@ -746,12 +746,12 @@ namespace AnvizConnector
                         if (messageRetCount != 0)
                         {
 
-                            var nSizeOfClocikngRecord = System.Runtime.InteropServices.Marshal.SizeOf(buff);
+                            var nSizeOfClockingRecord = System.Runtime.InteropServices.Marshal.SizeOf(buff);
                             var pPointer = buffPointer;
                             for (int i = 0; i < messageSeqCount; ++i)
                             {
-                                AnvizConnector.RtlMoveMemory(ref buff, buffPointer, nSizeOfClocikngRecord);
-                                buffPointer += nSizeOfClocikngRecord;
+                                AnvizConnector.RtlMoveMemory(ref buff, buffPointer, nSizeOfClockingRecord);
+                                buffPointer += nSizeOfClockingRecord;
 
                                 if (buff.PersonID < 0)
                                     continue;
@@ -920,13 +920,13 @@ namespace AnvizConnector
             }
         }
 
-        public override bool DeleteEnrollData(int dwEnrollnumber, int dwBackupNumber)
+        public override bool DeleteEnrollData(int dwEnrollNumber, int dwBackupNumber)
         {
             try
             {
-                if (dwEnrollnumber > 0)
+                if (dwEnrollNumber > 0)
                 {
-                    if (AnvizNew.CKT_DeletePersonInfo(this._machineNumber, dwEnrollnumber, 255) == 1)
+                    if (AnvizNew.CKT_DeletePersonInfo(this._machineNumber, dwEnrollNumber, 255) == 1)
                     {
                         return true;
                     }
