@@ -65,7 +65,7 @@ namespace AnvizConnector
                 running = true;
                 try
                 {
-                    int tmpObj = 0;
+                    int pClockings = 0;
                     AnvizNew.DATETIMEINFO pDateTimeInfo = new AnvizNew.DATETIMEINFO();
                     AnvizNew.CLOCKINGRECORD pClockRecord = new AnvizNew.CLOCKINGRECORD();
                     if (AnvizNew.CKT_GetDeviceClock(this._machineNumber, ref pDateTimeInfo) == 1)
@@ -76,15 +76,15 @@ namespace AnvizConnector
                             this.SetDeviceTime(99);
                         }
 
-                        int retCount = AnvizNew.CKT_ReadRealtimeClocking(ref tmpObj);//This method Read new clocking record online push, the method can only Get once and it will Get all new clocking record from last GET.
+                        int retCount = AnvizNew.CKT_ReadRealtimeClocking(ref pClockings);//This method Read new clocking record online push, the method can only Get once and it will Get all new clocking record from last GET.
                         if (retCount > 0)
                         {
                             var nSizeOfClockingRecord = System.Runtime.InteropServices.Marshal.SizeOf(pClockRecord);
-                            var pPointer = tmpObj;
+                            var pPointer = pClockings;
                             for (int i = 0; i < retCount; ++i)
                             {
-                                RtlMoveMemory(ref pClockRecord, tmpObj, nSizeOfClockingRecord);
-                                tmpObj += nSizeOfClockingRecord;
+                                RtlMoveMemory(ref pClockRecord, pClockings, nSizeOfClockingRecord);
+                                pClockings += nSizeOfClockingRecord;
 
                                 if (pClockRecord.PersonID < 0)
                                     continue;
@@ -190,29 +190,29 @@ namespace AnvizConnector
 
 
                 int pLongRun = 0;
-                int totalRecordCount = 0, messageSeqCount, nPersonInfo, messageRetCount;
-                messageSeqCount = 0;
+                int totalRecordCount = 0, retCount, pPersons, progressResult;
+                retCount = 0;
                 AnvizNew.PERSONINFO SPerInfo = new AnvizNew.PERSONINFO();
-                nPersonInfo = 0;
+                pPersons = 0;
                 if (AnvizNew.CKT_ListPersonInfoEx(this._machineNumber, ref pLongRun) == 1)
                 {
                     this.LogMessage("_machineNumber: " + _machineNumber);
                     this.LogMessage("pLongRun: " + pLongRun);
                     while (true)
                     {
-                        messageRetCount = AnvizNew.CKT_ListPersonProgress(pLongRun, ref totalRecordCount, ref messageSeqCount, ref nPersonInfo);
+                        progressResult = AnvizNew.CKT_ListPersonProgress(pLongRun, ref totalRecordCount, ref retCount, ref pPersons);
                         this.LogMessage("RecordCount: " + totalRecordCount);
-                        this.LogMessage("RetCount: " + messageSeqCount);
-                        this.LogMessage("pPersons: " + nPersonInfo);
+                        this.LogMessage("RetCount: " + retCount);
+                        this.LogMessage("pPersons: " + pPersons);
 
-                        if (messageRetCount != 0)
+                        if (progressResult != 0)
                         {
                             var nSizeOfPersonInfo = System.Runtime.InteropServices.Marshal.SizeOf(SPerInfo);
-                            var pPointer = nPersonInfo;
-                            for (int i = 0; i < messageSeqCount; ++i)
+                            var pPointer = pPersons;
+                            for (int i = 0; i < retCount; ++i)
                             {
-                                AnvizConnector.RtlMoveMemory(ref SPerInfo, nPersonInfo, nSizeOfPersonInfo);
-                                nPersonInfo += nSizeOfPersonInfo;
+                                AnvizConnector.RtlMoveMemory(ref SPerInfo, pPersons, nSizeOfPersonInfo);
+                                pPersons += nSizeOfPersonInfo;
 
                                 if (SPerInfo.PersonID < 0)
                                     continue;
@@ -241,7 +241,7 @@ namespace AnvizConnector
                             if (pPointer != 0)
                                 AnvizNew.CKT_FreeMemory(pPointer);
                         }
-                        if (messageRetCount != 2)
+                        if (progressResult != 2)
                         {
                             break;
                         }
@@ -594,10 +594,10 @@ namespace AnvizConnector
                 DataTable fingerprintsTable = null;
 
                 int pLongRun = 0;
-                int totalRecordCount = 0, messageSeqCount, nPersonInfo, messageRetCount;
-                messageSeqCount = 0;
+                int totalRecordCount = 0, retCount, pPersons, progressResult;
+                retCount = 0;
                 AnvizNew.PERSONINFO SPerInfo = new AnvizNew.PERSONINFO();
-                nPersonInfo = 0;
+                pPersons = 0;
                 
                 
                     if (AnvizNew.CKT_ListPersonInfoEx(this._machineNumber, ref pLongRun)==1)
@@ -605,15 +605,15 @@ namespace AnvizConnector
                         
                         while (true )
                         {
-                            messageRetCount = AnvizNew.CKT_ListPersonProgress(pLongRun, ref totalRecordCount, ref messageSeqCount, ref nPersonInfo);
-                            if (messageRetCount != 0)
+                            progressResult = AnvizNew.CKT_ListPersonProgress(pLongRun, ref totalRecordCount, ref retCount, ref pPersons);
+                            if (progressResult != 0)
                             {
                                 var nSizeOfPersonInfo = System.Runtime.InteropServices.Marshal.SizeOf(SPerInfo);
-                                var pPointer = nPersonInfo;
-                                for (int j = 0; j < messageSeqCount; ++j)
+                                var pPointer = pPersons;
+                                for (int j = 0; j < retCount; ++j)
                                 {
-                                AnvizConnector.RtlMoveMemory(ref SPerInfo, nPersonInfo, nSizeOfPersonInfo);
-                                nPersonInfo += nSizeOfPersonInfo;
+                                AnvizConnector.RtlMoveMemory(ref SPerInfo, pPersons, nSizeOfPersonInfo);
+                                pPersons += nSizeOfPersonInfo;
 
                                 if (SPerInfo.PersonID < 0)
                                     continue;
@@ -670,7 +670,7 @@ namespace AnvizConnector
                                 if (pPointer != 0)
                                     AnvizNew.CKT_FreeMemory(pPointer);
                             }
-                            if (messageRetCount != 2)
+                            if (progressResult != 2)
                             {
                                 break;
                             }
@@ -733,7 +733,7 @@ namespace AnvizConnector
                 running = true;
                 DataTable movimentsTable = AccessUtils.AccessUtils.GenerateGeneralLogTable();
 
-                int pLongRun = 0, messageRetCount = 0, totalRecordCount = 0, messageSeqCount = 0, buffPointer = 0;
+                int pLongRun = 0, progressResult = 0, totalRecordCount = 0, retCount = 0, buffPointer = 0;
                 AnvizNew.CLOCKINGRECORD buff = new AnvizNew.CLOCKINGRECORD();
 
                 this.LogMessage("CKT_GetClockingRecordEx");
@@ -741,14 +741,14 @@ namespace AnvizConnector
                 {
                     while (true)
                     {
-                        messageRetCount = AnvizNew.CKT_GetClockingRecordProgress(pLongRun, ref totalRecordCount, ref messageSeqCount, ref buffPointer);
+                        progressResult = AnvizNew.CKT_GetClockingRecordProgress(pLongRun, ref totalRecordCount, ref retCount, ref buffPointer);
 
-                        if (messageRetCount != 0)
+                        if (progressResult != 0)
                         {
 
                             var nSizeOfClockingRecord = System.Runtime.InteropServices.Marshal.SizeOf(buff);
                             var pPointer = buffPointer;
-                            for (int i = 0; i < messageSeqCount; ++i)
+                            for (int i = 0; i < retCount; ++i)
                             {
                                 AnvizConnector.RtlMoveMemory(ref buff, buffPointer, nSizeOfClockingRecord);
                                 buffPointer += nSizeOfClockingRecord;
@@ -773,7 +773,7 @@ namespace AnvizConnector
                                 AnvizNew.CKT_FreeMemory(pPointer);
                         }
 
-                        if (messageRetCount != 2)
+                        if (progressResult != 2)
                         {
                             break;
                         }
